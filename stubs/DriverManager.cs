@@ -23,7 +23,7 @@ namespace NMideroHwAccCtrl
         private const byte SIO_CHIP_ID = 0xD2;
         private const byte SIO_CHIP_VERSION = 0x10;
         private static bool ConfigMode;
-        private static byte KeyCount;
+        private static int KeyCount;
         private static byte[] GlobalRegs = new byte[0x30];
         private static byte[] DeviceRegs = new byte[0x100 * 0x100];
 
@@ -86,7 +86,7 @@ namespace NMideroHwAccCtrl
                 else
                 {
                     // Two 0x87 in a row enter configuration mode.
-                    KeyCount = (byte)(Data == 0x87 ? KeyCount + 1 : 0);
+                    KeyCount = Data == 0x87 ? KeyCount + 1 : 0;
                     ConfigMode = KeyCount == 2;
                     if (ConfigMode)
                         KeyCount = 0;
