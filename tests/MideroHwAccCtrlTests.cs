@@ -112,6 +112,13 @@ namespace NMideroHwAccCtrl.Tests
             Assert.Equal(0xFF, data);
             Assert.False(PageOutPortB(0x340, 0x341, 0x342, 0x02, 0x10, 0x55, true));
             Assert.Equal(0xFF, InPortB(0x342));
+
+            // A busy index after the page was claimed hands the page back.
+            OutPortB(0x344, 0x01);
+            Assert.False(PageInPortB(0x343, 0x344, 0x345, 0x02, 0x10, out data, true));
+            Assert.Equal(0xFF, InPortB(0x343));
+            Assert.False(PageOutPortB(0x343, 0x344, 0x345, 0x02, 0x10, 0x55, true));
+            Assert.Equal(0xFF, InPortB(0x343));
         }
 
         [Fact]
@@ -253,16 +260,24 @@ namespace NMideroHwAccCtrl.Tests
         #region Hardware monitor
 
         [Fact]
-        public void HM_ReadWriteByte_BothChannels_ReleasePage()
+        public void HM_ReadWriteByte_BothChannels_AtMonitorBase()
         {
+            // Monitor base 0x0A20 in logical device 0x0B: channel 0 at +0..2, channel 1 at +4..6.
+            SetReg(0x0B, 0x60, 0x0A);
+            SetReg(0x0B, 0x61, 0x20);
+            Assert.True(CheckSIO());
+
             byte data = 0;
-            foreach (byte channel in new[] { CH0, CH1 })
-            {
-                Assert.True(HM_WriteByte(channel, 0x01, 0x10, 0x5A));
-                Assert.Equal(0xFF, InPortB(0x00));
-                Assert.True(HM_ReadByte(channel, 0x01, 0x10, ref data));
-                Assert.Equal(0xFF, InPortB(0x00));
-            }
+            Assert.True(HM_WriteByte(CH0, 0x01, 0x10, 0x5A));
+            Assert.True(HM_WriteByte(CH1, 0x02, 0x11, 0x6B));
+            Assert.Equal(new byte[] { 0xFF, 0x10, 0x5A, 0xFF, 0xFF, 0x11, 0x6B },
+                Enumerable.Range(0xA20, 7).Select(p => InPortB((ushort)p)));
+            Assert.True(HM_ReadByte(CH0, 0x01, 0x10, ref data));
+            Assert.Equal(0x5A, data);
+            Assert.True(HM_ReadByte(CH1, 0x02, 0x11, ref data));
+            Assert.Equal(0x6B, data);
+            Assert.Equal(0xFF, InPortB(0xA20));
+            Assert.Equal(0xFF, InPortB(0xA24));
         }
 
         [Fact]

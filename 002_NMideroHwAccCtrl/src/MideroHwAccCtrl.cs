@@ -287,10 +287,12 @@ namespace NMideroHwAccCtrl
                     return false;
                 }
 
+                // Once the page is claimed, a failed index check writes 0xFF to release it.
                 inportb(IndexPort, out bData);                  //0x032F, 0x2E
                 if (bData != 0xFF)
                 {
                     // Error Log
+                    outportb(PagePort, 0xFF);                    //0x032E, 0x02
                     HmAccessLock.ReleaseMutex();
                     return false;
                 }
@@ -300,6 +302,7 @@ namespace NMideroHwAccCtrl
                 if (bData != Index)
                 {
                     // Error Log
+                    outportb(PagePort, 0xFF);                    //0x032E, 0x02
                     HmAccessLock.ReleaseMutex();
                     return false;
                 }
@@ -359,6 +362,7 @@ namespace NMideroHwAccCtrl
                 if (bData_CompImage != 0xFF)
                 {
                     // Error Log
+                    outportb(PagePort, 0xFF);                    //0x032E, 0x02
                     HmAccessLock.ReleaseMutex();
                     return false;
                 }
@@ -368,6 +372,7 @@ namespace NMideroHwAccCtrl
                 if (bData_CompImage != Index)
                 {
                     // Error Log
+                    outportb(PagePort, 0xFF);                    //0x032E, 0x02
                     HmAccessLock.ReleaseMutex();
                     return false;
                 }
@@ -1701,6 +1706,25 @@ namespace NMideroHwAccCtrl
                         IsDeviceReady = true;
                     }
 
+                    // Hardware monitor base: logical device 0x0B, CR60 (MSB) and CR61 (LSB).
+                    // Channel 0 has its page, index and data ports at base+0..2, channel 1 at
+                    // base+4..6.
+                    byte hm_base_hi;
+                    byte hm_base_lo;
+                    outportb(EFIR, 0x07);                         //Device selection
+                    outportb(EFDR, 0x0B);
+                    outportb(EFIR, 0x60);
+                    inportb(EFDR, out hm_base_hi);
+                    outportb(EFIR, 0x61);
+                    inportb(EFDR, out hm_base_lo);
+                    SMBUSREG_BASE = (ushort)(hm_base_hi << 8 | hm_base_lo);
+                    PAGE0_HM = SMBUSREG_BASE;
+                    INDEX0_HM = (ushort)(SMBUSREG_BASE + 1);
+                    DATA0_HM = (ushort)(SMBUSREG_BASE + 2);
+                    PAGE1_HM = (ushort)(SMBUSREG_BASE + 4);
+                    INDEX1_HM = (ushort)(SMBUSREG_BASE + 5);
+                    DATA1_HM = (ushort)(SMBUSREG_BASE + 6);
+
                     // EFER, EFIR and EFDR keep the values of the port that answered. Every later
                     // GPIO routine uses them without probing again.
                     return true;
@@ -1745,8 +1769,8 @@ namespace NMideroHwAccCtrl
                 if (bData == Page)
                     break;
 
-                // A failure returns false with retData untouched and without writing 0xFF to the
-                // page port.
+                // A page failure returns false with retData untouched and without writing 0xFF to
+                // the page port. An index failure releases the page first.
                 if (retry_i == 0xFF)
                 {
                     return false;
@@ -1775,6 +1799,7 @@ namespace NMideroHwAccCtrl
 
                 if (retry_i == 0xFF)
                 {
+                    outportb(Channel == CH0 ? PAGE0_HM : PAGE1_HM, 0xFF);
                     return false;
                 }
                 retry_i++;
@@ -1857,6 +1882,7 @@ namespace NMideroHwAccCtrl
 
                 if (retry_i == 0xFF)
                 {
+                    outportb(Channel == CH0 ? PAGE0_HM : PAGE1_HM, 0xFF);
                     return false;
                 }
                 retry_i++;
@@ -1871,7 +1897,7 @@ namespace NMideroHwAccCtrl
                 outportb(DATA1_HM, Data);
             }
 
-            // The page is released after the data write, and only on the success path.
+            // The page is released after the data write, or when the index select fails.
             if (Channel == CH0)
             {
                 outportb(PAGE0_HM, 0xFF);
