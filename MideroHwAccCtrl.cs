@@ -1,9 +1,7 @@
-using System;
 using System.Threading;
 using System.Text;
 
 using log4net;
-using NMideroHwAccCtrl;
 
 namespace NMideroHwAccCtrl
 {

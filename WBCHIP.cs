@@ -1,7 +1,3 @@
-using System.Windows.Forms;
-using System.Drawing.Text;
-using log4net;
-
 namespace NMideroHwAccCtrl {
     /// <summary>
     /// Supported super I/O chips; NCT6116 is 0, so default(WBCHIP) selects it.
