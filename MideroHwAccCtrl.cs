@@ -91,7 +91,7 @@ namespace NMideroHwAccCtrl
             }
 
             // LogInfo
-            LogInfo(string.Format("MideroHwCtrl_Load OK."));
+            LogInfo("MideroHwCtrl_Load OK.");
 
             return true;
         }
@@ -100,7 +100,7 @@ namespace NMideroHwAccCtrl
         public static void MideroHwCtrl_UnLoad()
         {
             // LogInfo
-            LogInfo(string.Format("Release Driver."));
+            LogInfo("Release Driver.");
 
             // The driver is released before it is unloaded.
             ReleaseDriver();
