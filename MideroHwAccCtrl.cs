@@ -493,7 +493,7 @@ namespace NMideroHwAccCtrl
                     // are switched to GPIO. Third, logical device 8, register 0xE0+PortId, gets
                     // bit BitId cleared.
                     case 0x00:
-                        outportb(EFIR, 0x07);                         //Device selection
+                        outportb(EFIR, LPC_LOGICAL_DEVICE_OFFSET);    //Device selection
                         outportb(EFDR, 0x07);
                         outportb(EFIR, 0x30);                         //Enable
                         inportb(EFDR, out data);
@@ -514,7 +514,7 @@ namespace NMideroHwAccCtrl
                         data = (byte)(data & (~(1 << 0x02 | 1 << 0x03)));  // Bit2, Bit3 = 0
                         outportb(EFDR, data);
                         //set default value
-                        outportb(EFIR, 0x07);                         //Device selection
+                        outportb(EFIR, LPC_LOGICAL_DEVICE_OFFSET);    //Device selection
                         outportb(EFDR, 0x08);
                         outportb(EFIR, 0xE0);                         //Enable
                         inportb(EFDR, out data);
@@ -525,7 +525,7 @@ namespace NMideroHwAccCtrl
                         break;
 
                     case 0x01:
-                        outportb(EFIR, 0x07);                         //Device selection
+                        outportb(EFIR, LPC_LOGICAL_DEVICE_OFFSET);    //Device selection
                         outportb(EFDR, 0x07);
                         outportb(EFIR, 0x30);                         //Enable
                         inportb(EFDR, out data);
@@ -541,7 +541,7 @@ namespace NMideroHwAccCtrl
                         data = (byte)(data & (~(1 << 0x00 | 1 << 0x01)));  //Bit0, Bit1 = 0
                         outportb(EFDR, data);
                         //set default value
-                        outportb(EFIR, 0x07);                         //Device selection
+                        outportb(EFIR, LPC_LOGICAL_DEVICE_OFFSET);    //Device selection
                         outportb(EFDR, 0x08);
                         outportb(EFIR, 0xE1);                         //Enable
                         inportb(EFDR, out data);
@@ -550,7 +550,7 @@ namespace NMideroHwAccCtrl
                         break;
 
                     case 0x02:
-                        outportb(EFIR, 0x07);                         //Device selection
+                        outportb(EFIR, LPC_LOGICAL_DEVICE_OFFSET);    //Device selection
                         outportb(EFDR, 0x07);
                         outportb(EFIR, 0x30);                         //Enable
                         inportb(EFDR, out data);
@@ -566,7 +566,7 @@ namespace NMideroHwAccCtrl
                         data = (byte)(data & (~(1 << 0x01)));  //Bit1 = 0
                         outportb(EFDR, data);
                         //set default value
-                        outportb(EFIR, 0x07);                         //Device selection
+                        outportb(EFIR, LPC_LOGICAL_DEVICE_OFFSET);    //Device selection
                         outportb(EFDR, 0x08);
                         outportb(EFIR, 0xE2);                         //Enable
                         inportb(EFDR, out data);
@@ -575,7 +575,7 @@ namespace NMideroHwAccCtrl
                         break;
 
                     case 0x03:
-                        outportb(EFIR, 0x07);                         //Device selection
+                        outportb(EFIR, LPC_LOGICAL_DEVICE_OFFSET);    //Device selection
                         outportb(EFDR, 0x07);
                         outportb(EFIR, 0x30);                         //Enable
                         inportb(EFDR, out data);
@@ -587,7 +587,7 @@ namespace NMideroHwAccCtrl
                         data = (byte)(data & (~(1 << 0x4 | 1 << 0x5)));  //Bit4, Bit5 = 0
                         outportb(EFDR, data);
                         //set default value
-                        outportb(EFIR, 0x07);                         //Device selection
+                        outportb(EFIR, LPC_LOGICAL_DEVICE_OFFSET);    //Device selection
                         outportb(EFDR, 0x08);
                         outportb(EFIR, 0xE3);                         //Enable
                         inportb(EFDR, out data);
@@ -596,7 +596,7 @@ namespace NMideroHwAccCtrl
                         break;
 
                     case 0x04:
-                        outportb(EFIR, 0x07);                         //Device selection
+                        outportb(EFIR, LPC_LOGICAL_DEVICE_OFFSET);    //Device selection
                         outportb(EFDR, 0x07);
                         outportb(EFIR, 0x30);                         //Enable
                         inportb(EFDR, out data);
@@ -608,7 +608,7 @@ namespace NMideroHwAccCtrl
                         data = (byte)(data & (~(1 << 0x04 | 1 << 0x05)));  //Bit4, Bit5 = 0
                         outportb(EFDR, data);
                         //set default value
-                        outportb(EFIR, 0x07);                         //Device selection
+                        outportb(EFIR, LPC_LOGICAL_DEVICE_OFFSET);    //Device selection
                         outportb(EFDR, 0x08);
                         outportb(EFIR, 0xE4);                         //Enable
                         inportb(EFDR, out data);
@@ -617,7 +617,7 @@ namespace NMideroHwAccCtrl
                         break;
 
                     case 0x05:
-                        outportb(EFIR, 0x07);                         //Device selection
+                        outportb(EFIR, LPC_LOGICAL_DEVICE_OFFSET);    //Device selection
                         outportb(EFDR, 0x07);
                         outportb(EFIR, 0x30);                         //Enable
                         inportb(EFDR, out data);
@@ -691,7 +691,7 @@ namespace NMideroHwAccCtrl
                             // This branch selects logical device 0x0E partway through. The
                             // following select of device 8 restores the state the default step
                             // expects.
-                            outportb(EFIR, 0x07);
+                            outportb(EFIR, LPC_LOGICAL_DEVICE_OFFSET);
                             outportb(EFDR, 0x0E);               // SP1/FAN4 Selection, latch to GP56
                             outportb(EFIR, 0xE6);
                             inportb(EFDR, out data);
@@ -706,7 +706,7 @@ namespace NMideroHwAccCtrl
                             outportb(EFDR, data);
                         }
                         //set default value
-                        outportb(EFIR, 0x07);                         //Device selection
+                        outportb(EFIR, LPC_LOGICAL_DEVICE_OFFSET);    //Device selection
                         outportb(EFDR, 0x08);
                         outportb(EFIR, 0xE5);                         //Enable
                         inportb(EFDR, out data);
@@ -715,7 +715,7 @@ namespace NMideroHwAccCtrl
                         break;
 
                     case 0x06:
-                        outportb(EFIR, 0x07);                         //Device selection
+                        outportb(EFIR, LPC_LOGICAL_DEVICE_OFFSET);    //Device selection
                         outportb(EFDR, 0x07);
                         outportb(EFIR, 0x30);                         //Enable
                         inportb(EFDR, out data);
@@ -801,7 +801,7 @@ namespace NMideroHwAccCtrl
                         //set default value if Bit2~Bit6 is not GPIO
                         if (BitId == 7)
                         {
-                            outportb(EFIR, 0x07);                         //Device selection
+                            outportb(EFIR, LPC_LOGICAL_DEVICE_OFFSET);    //Device selection
                             outportb(EFDR, 0x08);
                             outportb(EFIR, 0xE7);                         //Enable
                             inportb(EFDR, out data);
@@ -810,7 +810,7 @@ namespace NMideroHwAccCtrl
                         }
                         else
                         {
-                            outportb(EFIR, 0x07);                         //Device selection
+                            outportb(EFIR, LPC_LOGICAL_DEVICE_OFFSET);    //Device selection
                             outportb(EFDR, 0x08);
                             outportb(EFIR, 0xE6);                         //Enable
                             inportb(EFDR, out data);
@@ -820,7 +820,7 @@ namespace NMideroHwAccCtrl
                         break;
 
                     case 0x07:
-                        outportb(EFIR, 0x07);                         //Device selection
+                        outportb(EFIR, LPC_LOGICAL_DEVICE_OFFSET);    //Device selection
                         outportb(EFDR, 0x07);
                         outportb(EFIR, 0x30);                         //Enable
                         inportb(EFDR, out data);
@@ -836,7 +836,7 @@ namespace NMideroHwAccCtrl
                         data = (byte)(data & (~(1 << 0x05)));  //Bit5 = 0
                         outportb(EFDR, data);
                         //set default value
-                        outportb(EFIR, 0x07);                         //Device selection
+                        outportb(EFIR, LPC_LOGICAL_DEVICE_OFFSET);    //Device selection
                         outportb(EFDR, 0x08);
                         outportb(EFIR, 0xE8);                         //Enable
                         inportb(EFDR, out data);
@@ -845,7 +845,7 @@ namespace NMideroHwAccCtrl
                         break;
 
                     case 0x08:
-                        outportb(EFIR, 0x07);                         //Device selection
+                        outportb(EFIR, LPC_LOGICAL_DEVICE_OFFSET);    //Device selection
                         // Port 8 lives in logical device 9 rather than 7, so its enable bit is
                         // counted from 8.
                         outportb(EFDR, 0x09);
@@ -900,7 +900,7 @@ namespace NMideroHwAccCtrl
                             // Selecting logical device 0x0E here is followed by the device-8
                             // select below. Register 0xE9 is therefore written in device 8, not in
                             // 0x0E.
-                            outportb(EFIR, 0x07);                         //Device selection
+                            outportb(EFIR, LPC_LOGICAL_DEVICE_OFFSET);    //Device selection
                             outportb(EFDR, 0x0E);					      //SP2 Selection at Logic Device 0E
                             outportb(EFIR, 0xE6);
                             inportb(EFDR, out data);
@@ -938,7 +938,7 @@ namespace NMideroHwAccCtrl
                             outportb(EFDR, data);
                         }
                         //set default value
-                        outportb(EFIR, 0x07);                         //Device selection
+                        outportb(EFIR, LPC_LOGICAL_DEVICE_OFFSET);    //Device selection
                         outportb(EFDR, 0x08);
                         outportb(EFIR, 0xE9);                         //Enable
                         inportb(EFDR, out data);
@@ -974,7 +974,7 @@ namespace NMideroHwAccCtrl
                 switch (PortId)
                 {
                     case 0x00:
-                        outportb(EFIR, 0x07);                         //Device selection
+                        outportb(EFIR, LPC_LOGICAL_DEVICE_OFFSET);    //Device selection
                         outportb(EFDR, 0x07);
                         outportb(EFIR, 0xE0);                         //Direction
                         inportb(EFDR, out data);
@@ -987,7 +987,7 @@ namespace NMideroHwAccCtrl
                         break;
 
                     case 0x01:
-                        outportb(EFIR, 0x07);                         //Device selection
+                        outportb(EFIR, LPC_LOGICAL_DEVICE_OFFSET);    //Device selection
                         outportb(EFDR, 0x07);
                         outportb(EFIR, 0xE4);                         //Direction
                         inportb(EFDR, out data);
@@ -998,7 +998,7 @@ namespace NMideroHwAccCtrl
                         break;
 
                     case 0x02:
-                        outportb(EFIR, 0x07);                         //Device selection
+                        outportb(EFIR, LPC_LOGICAL_DEVICE_OFFSET);    //Device selection
                         outportb(EFDR, 0x07);
                         outportb(EFIR, 0xE8);                         //Direction
                         inportb(EFDR, out data);
@@ -1009,7 +1009,7 @@ namespace NMideroHwAccCtrl
                         break;
 
                     case 0x03:
-                        outportb(EFIR, 0x07);                         //Device selection
+                        outportb(EFIR, LPC_LOGICAL_DEVICE_OFFSET);    //Device selection
                         outportb(EFDR, 0x07);
                         outportb(EFIR, 0xEC);                         //Direction
                         inportb(EFDR, out data);
@@ -1020,7 +1020,7 @@ namespace NMideroHwAccCtrl
                         break;
 
                     case 0x04:
-                        outportb(EFIR, 0x07);                         //Device selection
+                        outportb(EFIR, LPC_LOGICAL_DEVICE_OFFSET);    //Device selection
                         outportb(EFDR, 0x07);
                         outportb(EFIR, 0xF0);                         //Direction
                         inportb(EFDR, out data);
@@ -1031,7 +1031,7 @@ namespace NMideroHwAccCtrl
                         break;
 
                     case 0x05:
-                        outportb(EFIR, 0x07);                         //Device selection
+                        outportb(EFIR, LPC_LOGICAL_DEVICE_OFFSET);    //Device selection
                         outportb(EFDR, 0x07);
                         outportb(EFIR, 0xF4);                         //Direction
                         inportb(EFDR, out data);
@@ -1042,7 +1042,7 @@ namespace NMideroHwAccCtrl
                         break;
 
                     case 0x06:
-                        outportb(EFIR, 0x07);                         //Device selection
+                        outportb(EFIR, LPC_LOGICAL_DEVICE_OFFSET);    //Device selection
                         outportb(EFDR, 0x07);
                         outportb(EFIR, 0xF8);                         //Direction
                         inportb(EFDR, out data);
@@ -1053,7 +1053,7 @@ namespace NMideroHwAccCtrl
                         break;
 
                     case 0x07:
-                        outportb(EFIR, 0x07);                         //Device selection
+                        outportb(EFIR, LPC_LOGICAL_DEVICE_OFFSET);    //Device selection
                         outportb(EFDR, 0x07);
                         outportb(EFIR, 0xFC);                         //Direction
                         inportb(EFDR, out data);
@@ -1064,7 +1064,7 @@ namespace NMideroHwAccCtrl
                         break;
 
                     case 0x08:
-                        outportb(EFIR, 0x07);                         //Device selection
+                        outportb(EFIR, LPC_LOGICAL_DEVICE_OFFSET);    //Device selection
                         outportb(EFDR, 0x09);
                         outportb(EFIR, 0xF0);                         //Direction
                         inportb(EFDR, out data);
@@ -1093,7 +1093,7 @@ namespace NMideroHwAccCtrl
                 switch (PortId)
                 {
                     case 0x00:
-                        outportb(EFIR, 0x07);                         //Device selection
+                        outportb(EFIR, LPC_LOGICAL_DEVICE_OFFSET);    //Device selection
                         outportb(EFDR, 0x07);
                         outportb(EFIR, 0xE0);                         //Direction
                         inportb(EFDR, out data);
@@ -1106,7 +1106,7 @@ namespace NMideroHwAccCtrl
 
                         // The polarity-invert register is in logical device 0x0F at 0xE0 + PortId.
                         // For example, port 4 uses 0xE4 there.
-                        outportb(EFIR, 0x07);                         //Device selection
+                        outportb(EFIR, LPC_LOGICAL_DEVICE_OFFSET);    //Device selection
                         outportb(EFDR, 0x0F);
                         outportb(EFIR, 0xE0);                         //Polarity Invert
                         inportb(EFDR, out data);
@@ -1118,7 +1118,7 @@ namespace NMideroHwAccCtrl
                         break;
 
                     case 0x01:
-                        outportb(EFIR, 0x07);                         //Device selection
+                        outportb(EFIR, LPC_LOGICAL_DEVICE_OFFSET);    //Device selection
                         outportb(EFDR, 0x07);
                         outportb(EFIR, 0xE4);                         //Direction
                         inportb(EFDR, out data);
@@ -1128,7 +1128,7 @@ namespace NMideroHwAccCtrl
                             data = (byte)(data | (1 << BitId));
                         outportb(EFDR, data);
 
-                        outportb(EFIR, 0x07);                         //Device selection
+                        outportb(EFIR, LPC_LOGICAL_DEVICE_OFFSET);    //Device selection
                         outportb(EFDR, 0x0F);
                         outportb(EFIR, 0xE1);                         //Polarity Invert
                         inportb(EFDR, out data);
@@ -1138,7 +1138,7 @@ namespace NMideroHwAccCtrl
                         break;
 
                     case 0x02:
-                        outportb(EFIR, 0x07);                         //Device selection
+                        outportb(EFIR, LPC_LOGICAL_DEVICE_OFFSET);    //Device selection
                         outportb(EFDR, 0x07);
                         outportb(EFIR, 0xE8);                         //Direction
                         inportb(EFDR, out data);
@@ -1148,7 +1148,7 @@ namespace NMideroHwAccCtrl
                             data = (byte)(data | (1 << BitId));
                         outportb(EFDR, data);
 
-                        outportb(EFIR, 0x07);                         //Device selection
+                        outportb(EFIR, LPC_LOGICAL_DEVICE_OFFSET);    //Device selection
                         outportb(EFDR, 0x0F);
                         outportb(EFIR, 0xE2);                         //Polarity Invert
                         inportb(EFDR, out data);
@@ -1158,7 +1158,7 @@ namespace NMideroHwAccCtrl
                         break;
 
                     case 0x03:
-                        outportb(EFIR, 0x07);                         //Device selection
+                        outportb(EFIR, LPC_LOGICAL_DEVICE_OFFSET);    //Device selection
                         outportb(EFDR, 0x07);
                         outportb(EFIR, 0xEC);                         //Direction
                         inportb(EFDR, out data);
@@ -1168,7 +1168,7 @@ namespace NMideroHwAccCtrl
                             data = (byte)(data | (1 << BitId));
                         outportb(EFDR, data);
 
-                        outportb(EFIR, 0x07);                         //Device selection
+                        outportb(EFIR, LPC_LOGICAL_DEVICE_OFFSET);    //Device selection
                         outportb(EFDR, 0x0F);
                         outportb(EFIR, 0xE3);                         //Polarity Invert
                         inportb(EFDR, out data);
@@ -1178,7 +1178,7 @@ namespace NMideroHwAccCtrl
                         break;
 
                     case 0x04:
-                        outportb(EFIR, 0x07);                         //Device selection
+                        outportb(EFIR, LPC_LOGICAL_DEVICE_OFFSET);    //Device selection
                         outportb(EFDR, 0x07);
                         outportb(EFIR, 0xF0);                         //Direction
                         inportb(EFDR, out data);
@@ -1188,7 +1188,7 @@ namespace NMideroHwAccCtrl
                             data = (byte)(data | (1 << BitId));
                         outportb(EFDR, data);
 
-                        outportb(EFIR, 0x07);                         //Device selection
+                        outportb(EFIR, LPC_LOGICAL_DEVICE_OFFSET);    //Device selection
                         outportb(EFDR, 0x0F);
                         outportb(EFIR, 0xE4);                         //Polarity Invert
                         inportb(EFDR, out data);
@@ -1198,7 +1198,7 @@ namespace NMideroHwAccCtrl
                         break;
 
                     case 0x05:
-                        outportb(EFIR, 0x07);                         //Device selection
+                        outportb(EFIR, LPC_LOGICAL_DEVICE_OFFSET);    //Device selection
                         outportb(EFDR, 0x07);
                         outportb(EFIR, 0xF4);                         //Direction
                         inportb(EFDR, out data);
@@ -1208,7 +1208,7 @@ namespace NMideroHwAccCtrl
                             data = (byte)(data | (1 << BitId));
                         outportb(EFDR, data);
 
-                        outportb(EFIR, 0x07);                         //Device selection
+                        outportb(EFIR, LPC_LOGICAL_DEVICE_OFFSET);    //Device selection
                         outportb(EFDR, 0x0F);
                         outportb(EFIR, 0xE5);                         //Polarity Invert
                         inportb(EFDR, out data);
@@ -1218,7 +1218,7 @@ namespace NMideroHwAccCtrl
                         break;
 
                     case 0x06:
-                        outportb(EFIR, 0x07);                         //Device selection
+                        outportb(EFIR, LPC_LOGICAL_DEVICE_OFFSET);    //Device selection
                         outportb(EFDR, 0x07);
                         outportb(EFIR, 0xF8);                         //Direction
                         inportb(EFDR, out data);
@@ -1228,7 +1228,7 @@ namespace NMideroHwAccCtrl
                             data = (byte)(data | (1 << BitId));
                         outportb(EFDR, data);
 
-                        outportb(EFIR, 0x07);                         //Device selection
+                        outportb(EFIR, LPC_LOGICAL_DEVICE_OFFSET);    //Device selection
                         outportb(EFDR, 0x0F);
                         outportb(EFIR, 0xE6);                         //Polarity Invert
                         inportb(EFDR, out data);
@@ -1238,7 +1238,7 @@ namespace NMideroHwAccCtrl
                         break;
 
                     case 0x07:
-                        outportb(EFIR, 0x07);                         //Device selection
+                        outportb(EFIR, LPC_LOGICAL_DEVICE_OFFSET);    //Device selection
                         outportb(EFDR, 0x07);
                         outportb(EFIR, 0xFC);                         //Direction
                         inportb(EFDR, out data);
@@ -1248,7 +1248,7 @@ namespace NMideroHwAccCtrl
                             data = (byte)(data | (1 << BitId));
                         outportb(EFDR, data);
 
-                        outportb(EFIR, 0x07);                         //Device selection
+                        outportb(EFIR, LPC_LOGICAL_DEVICE_OFFSET);    //Device selection
                         outportb(EFDR, 0x0F);
                         outportb(EFIR, 0xE7);                         //Polarity Invert
                         inportb(EFDR, out data);
@@ -1258,7 +1258,7 @@ namespace NMideroHwAccCtrl
                         break;
 
                     case 0x08:
-                        outportb(EFIR, 0x07);                         //Device selection
+                        outportb(EFIR, LPC_LOGICAL_DEVICE_OFFSET);    //Device selection
                         outportb(EFDR, 0x09);
                         outportb(EFIR, 0xF0);                         //Direction
                         inportb(EFDR, out data);
@@ -1268,7 +1268,7 @@ namespace NMideroHwAccCtrl
                             data = (byte)(data | (1 << BitId));
                         outportb(EFDR, data);
 
-                        outportb(EFIR, 0x07);                         //Device selection
+                        outportb(EFIR, LPC_LOGICAL_DEVICE_OFFSET);    //Device selection
                         outportb(EFDR, 0x0F);
                         outportb(EFIR, 0xE8);                         //Polarity Invert
                         inportb(EFDR, out data);
@@ -1297,7 +1297,7 @@ namespace NMideroHwAccCtrl
                 switch (PortId)
                 {
                     case 0x00:
-                        outportb(EFIR, 0x07);                         //Device selection
+                        outportb(EFIR, LPC_LOGICAL_DEVICE_OFFSET);    //Device selection
                         outportb(EFDR, 0x07);
                         outportb(EFIR, 0xE1);                         //Setting
                         inportb(EFDR, out data);
@@ -1309,7 +1309,7 @@ namespace NMideroHwAccCtrl
                         break;
 
                     case 0x01:
-                        outportb(EFIR, 0x07);                         //Device selection
+                        outportb(EFIR, LPC_LOGICAL_DEVICE_OFFSET);    //Device selection
                         outportb(EFDR, 0x07);
                         outportb(EFIR, 0xE5);                         //Setting
                         inportb(EFDR, out data);
@@ -1320,7 +1320,7 @@ namespace NMideroHwAccCtrl
                         break;
 
                     case 0x02:
-                        outportb(EFIR, 0x07);                         //Device selection
+                        outportb(EFIR, LPC_LOGICAL_DEVICE_OFFSET);    //Device selection
                         outportb(EFDR, 0x07);
                         outportb(EFIR, 0xE9);                         //Setting
                         inportb(EFDR, out data);
@@ -1331,7 +1331,7 @@ namespace NMideroHwAccCtrl
                         break;
 
                     case 0x03:
-                        outportb(EFIR, 0x07);                         //Device selection
+                        outportb(EFIR, LPC_LOGICAL_DEVICE_OFFSET);    //Device selection
                         outportb(EFDR, 0x07);
                         outportb(EFIR, 0xED);                         //Setting
                         inportb(EFDR, out data);
@@ -1342,7 +1342,7 @@ namespace NMideroHwAccCtrl
                         break;
 
                     case 0x04:
-                        outportb(EFIR, 0x07);                         //Device selection
+                        outportb(EFIR, LPC_LOGICAL_DEVICE_OFFSET);    //Device selection
                         outportb(EFDR, 0x07);
                         outportb(EFIR, 0xF1);                         //Setting
                         inportb(EFDR, out data);
@@ -1353,7 +1353,7 @@ namespace NMideroHwAccCtrl
                         break;
 
                     case 0x05:
-                        outportb(EFIR, 0x07);                         //Device selection
+                        outportb(EFIR, LPC_LOGICAL_DEVICE_OFFSET);    //Device selection
                         outportb(EFDR, 0x07);
                         outportb(EFIR, 0xF5);                         //Setting
                         inportb(EFDR, out data);
@@ -1364,7 +1364,7 @@ namespace NMideroHwAccCtrl
                         break;
 
                     case 0x06:
-                        outportb(EFIR, 0x07);                         //Device selection
+                        outportb(EFIR, LPC_LOGICAL_DEVICE_OFFSET);    //Device selection
                         outportb(EFDR, 0x07);
                         outportb(EFIR, 0xF9);                         //Setting
                         inportb(EFDR, out data);
@@ -1375,7 +1375,7 @@ namespace NMideroHwAccCtrl
                         break;
 
                     case 0x07:
-                        outportb(EFIR, 0x07);                         //Device selection
+                        outportb(EFIR, LPC_LOGICAL_DEVICE_OFFSET);    //Device selection
                         outportb(EFDR, 0x07);
                         outportb(EFIR, 0xFD);                         //Setting
                         inportb(EFDR, out data);
@@ -1386,7 +1386,7 @@ namespace NMideroHwAccCtrl
                         break;
 
                     case 0x08:
-                        outportb(EFIR, 0x07);                         //Device selection
+                        outportb(EFIR, LPC_LOGICAL_DEVICE_OFFSET);    //Device selection
                         outportb(EFDR, 0x09);
                         outportb(EFIR, 0xF1);                         //Setting
                         inportb(EFDR, out data);
@@ -1418,7 +1418,7 @@ namespace NMideroHwAccCtrl
                 switch (PortId)
                 {
                     case 0x00:
-                        outportb(EFIR, 0x07);                         //Device selection
+                        outportb(EFIR, LPC_LOGICAL_DEVICE_OFFSET);    //Device selection
                         outportb(EFDR, 0x07);
                         outportb(EFIR, 0xE1);                         //Setting
                         // Read-modify-write so the other seven pins of the port keep their current
@@ -1433,7 +1433,7 @@ namespace NMideroHwAccCtrl
                         break;
 
                     case 0x01:
-                        outportb(EFIR, 0x07);                         //Device selection
+                        outportb(EFIR, LPC_LOGICAL_DEVICE_OFFSET);    //Device selection
                         outportb(EFDR, 0x07);
                         outportb(EFIR, 0xE5);                         //Setting
                         inportb(EFDR, out data);
@@ -1445,7 +1445,7 @@ namespace NMideroHwAccCtrl
                         break;
 
                     case 0x02:
-                        outportb(EFIR, 0x07);                         //Device selection
+                        outportb(EFIR, LPC_LOGICAL_DEVICE_OFFSET);    //Device selection
                         outportb(EFDR, 0x07);
                         outportb(EFIR, 0xE9);                         //Setting
                         inportb(EFDR, out data);
@@ -1457,7 +1457,7 @@ namespace NMideroHwAccCtrl
                         break;
 
                     case 0x03:
-                        outportb(EFIR, 0x07);                         //Device selection
+                        outportb(EFIR, LPC_LOGICAL_DEVICE_OFFSET);    //Device selection
                         outportb(EFDR, 0x07);
                         outportb(EFIR, 0xED);                         //Setting
                         inportb(EFDR, out data);
@@ -1469,7 +1469,7 @@ namespace NMideroHwAccCtrl
                         break;
 
                     case 0x04:
-                        outportb(EFIR, 0x07);                         //Device selection
+                        outportb(EFIR, LPC_LOGICAL_DEVICE_OFFSET);    //Device selection
                         outportb(EFDR, 0x07);
                         outportb(EFIR, 0xF1);                         //Setting
                         inportb(EFDR, out data);
@@ -1481,7 +1481,7 @@ namespace NMideroHwAccCtrl
                         break;
 
                     case 0x05:
-                        outportb(EFIR, 0x07);                         //Device selection
+                        outportb(EFIR, LPC_LOGICAL_DEVICE_OFFSET);    //Device selection
                         outportb(EFDR, 0x07);
                         outportb(EFIR, 0xF5);                         //Setting
                         inportb(EFDR, out data);
@@ -1493,7 +1493,7 @@ namespace NMideroHwAccCtrl
                         break;
 
                     case 0x06:
-                        outportb(EFIR, 0x07);                         //Device selection
+                        outportb(EFIR, LPC_LOGICAL_DEVICE_OFFSET);    //Device selection
                         outportb(EFDR, 0x07);
                         outportb(EFIR, 0xF9);                         //Setting
                         inportb(EFDR, out data);
@@ -1505,7 +1505,7 @@ namespace NMideroHwAccCtrl
                         break;
 
                     case 0x07:
-                        outportb(EFIR, 0x07);                         //Device selection
+                        outportb(EFIR, LPC_LOGICAL_DEVICE_OFFSET);    //Device selection
                         outportb(EFDR, 0x07);
                         outportb(EFIR, 0xFD);                         //Setting
                         inportb(EFDR, out data);
@@ -1517,7 +1517,7 @@ namespace NMideroHwAccCtrl
                         break;
 
                     case 0x08:
-                        outportb(EFIR, 0x07);                         //Device selection
+                        outportb(EFIR, LPC_LOGICAL_DEVICE_OFFSET);    //Device selection
                         outportb(EFDR, 0x09);
                         outportb(EFIR, 0xF1);                         //Setting
                         inportb(EFDR, out data);
@@ -1709,7 +1709,7 @@ namespace NMideroHwAccCtrl
                     // base+4..6.
                     byte hm_base_hi;
                     byte hm_base_lo;
-                    outportb(EFIR, 0x07);                         //Device selection
+                    outportb(EFIR, LPC_LOGICAL_DEVICE_OFFSET);    //Device selection
                     outportb(EFDR, 0x0B);
                     outportb(EFIR, 0x60);
                     inportb(EFDR, out hm_base_hi);
